@@ -33,6 +33,7 @@ namespace cmarcedit
 		static void Main(string[] args)
 		{
             //Build String  
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             int intRecs = 1000;
             string strBuild = "";
             FileInfo fi = new System.IO.FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -541,7 +542,7 @@ namespace cmarcedit
                             {
                                 try
                                 {
-                                    System.Text.Encoding e = System.Text.Encoding.GetEncoding(strEncoding);
+                                    System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                                     objEngine.UserDefined_Encoding = e;
                                 }
                                 catch
@@ -591,7 +592,7 @@ namespace cmarcedit
                         {
                             try
                             {
-                                System.Text.Encoding e = System.Text.Encoding.GetEncoding(strEncoding);
+                                System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                                 objEngine.UserDefined_Encoding = e;
                                 
                             }
@@ -620,7 +621,7 @@ namespace cmarcedit
                         {
                             try
                             {
-                                System.Text.Encoding e = System.Text.Encoding.GetEncoding(strEncoding);
+                                System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                                 objEngine.UserDefined_Encoding = e;
                                 
                             }
@@ -784,7 +785,7 @@ namespace cmarcedit
                         try
                         {
                             
-                            System.Text.Encoding e = System.Text.Encoding.GetEncoding(strEncoding);
+                            System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                             objEngine.UserDefined_Encoding = e;
                         }
                         catch
@@ -893,7 +894,7 @@ namespace cmarcedit
                         intReturn = 0;
                         strExtensions = strDest.Split(";".ToCharArray());
                         errorcode = 0;
-                        if (!Directory.Exists(strDest))
+                        if (!Directory.Exists(strSource))
                         {
                             intReturn = -1;
                             return;
@@ -940,8 +941,8 @@ namespace cmarcedit
 
                             if (strTarget != "")
                             {
-                                string strDestFile = (strSource + "processed_files" + Path.DirectorySeparatorChar.ToString() + Path.GetFileNameWithoutExtension(strFile) + ".xml");
-                                intReturn += objEngine.ReadXMLtoMARC(ref strSource, ref strDest, ref strXSLT, ref  strMXSLT, false, out errorcode,intEncoding);
+                                string strDestFile = (strSource + "processed_files" + Path.DirectorySeparatorChar.ToString() + Path.GetFileNameWithoutExtension(strFile) + ".mrc");
+                                intReturn += objEngine.ReadXMLtoMARC(ref strTarget, ref strDestFile, ref strXSLT, ref  strMXSLT, false, out errorcode,intEncoding);
                             }
                         }
                     }
@@ -1192,7 +1193,7 @@ namespace cmarcedit
                     }
 
                     string strTemp = "";
-                    if (helpers.IsMARC(strSource) == true)
+                    if (IsMARC(strSource) == true)
                     {
                         mengine60.mengine60 obj = new mengine60.mengine60();
                         strTemp = Path.GetTempFileName();
@@ -1598,7 +1599,7 @@ namespace cmarcedit
                         }
                     }
 
-                    if (!helpers.IsNumeric(strFileBuffer))
+                    if (!helpers.IsNumeric(strFileBuffer) && strFileBuffer.ToLower() != "all")
                     {
                         strFileBuffer = "2000";
                     }
@@ -1938,7 +1939,7 @@ namespace cmarcedit
             string CopyOfOriginal = s;
             mengine60.mengine60 objE = new mengine60.mengine60();
 
-            if (helpers.IsMARC(strSource) == false)
+            if (IsMARC(strSource) == false)
             {
                 isMnemonic = true;
                 if (d.ToLower().EndsWith("mrc"))
@@ -1954,7 +1955,7 @@ namespace cmarcedit
                 strSource = CopyOfOriginal;
             }
 
-            if (helpers.IsMARC(strSource) == true)
+            if (IsMARC(strSource) == true)
             {
                 if (codepage == 0)
                 {
@@ -1987,10 +1988,10 @@ namespace cmarcedit
             //handle marc8 to ? encoding conversion....
             else if (codepage == 0 && destcodepage != 1)
             {
-                objE.ReadMnemonic(ref strC, ref strT, out errorcode, 2);
+                objE.ReadMnemonic(ref strSource, ref strT, out errorcode, 2);
                 objE.ReadMarc(ref strT, ref strJ, out errorcode);
-                strC = objE.ConvertCustomEncoding(ref strT, destcodepage);
-                objE.ReadMnemonic(ref strT, ref strDest, out errorcode);
+                strC = objE.ConvertCustomEncoding(ref strJ, destcodepage);
+                objE.ReadMnemonic(ref strC, ref strDest, out errorcode);
             }
             //handle custom to marc8 encoding
             else if (codepage != 0 && codepage != 1 && destcodepage == 0)
@@ -2007,7 +2008,7 @@ namespace cmarcedit
             //handle unicode to MARC conversions
             else if (codepage == 1 && destcodepage == 0)
             {
-                objE.ReadMnemonic(ref strSource, ref strDest, out errorcode);
+                objE.ReadMnemonic(ref strSource, ref strDest, out errorcode, 3);
             }
             else if (codepage == 1 && destcodepage != 0)
             {
@@ -2085,7 +2086,7 @@ namespace cmarcedit
                     try
                     {
                         System.IO.File.Delete(strError);
-                        System.IO.File.Move(strType, helpers.UserDataPath() + "valiatorlog" + System.DateTime.Now.Millisecond.ToString() + ".log");
+                        System.IO.File.Move(strType, strError);
                         System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strError);
                     }
                     catch
@@ -2097,7 +2098,7 @@ namespace cmarcedit
                 {
                     try
                     {
-                        System.IO.File.Move(strType, helpers.UserDataPath() + "valiatorlog" + System.DateTime.Now.Millisecond.ToString() + ".log");
+                        System.IO.File.Move(strType, strError);
                         System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strError);
                     }
                     catch
