@@ -73,7 +73,7 @@ namespace meedit60
             }
             foreach (KeyValuePair<string, int[]> objCount in objCounts)
             {
-                sb.Append(string.Format(strRow, System.Security.SecurityElement.Escape(objCount.Key), objCount.Value[0], objCount.Value[1]) + Environment.NewLine);
+                sb.Append(string.Format(strRow, objCount.Key, objCount.Value[0], objCount.Value[1]) + Environment.NewLine);
             }
             sb.Append(lType == ReportType.XML ? "</fieldcount>" + Environment.NewLine : lType == ReportType.HTML ? "</table></body></html>" + Environment.NewLine : "");
             File.WriteAllText(sDest, sb.ToString(), new UTF8Encoding(false));

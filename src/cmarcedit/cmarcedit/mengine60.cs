@@ -1012,11 +1012,7 @@ namespace mengine60
             errorcode = 0;
             try
             {
-                JToken objJSON = JToken.Parse(File.ReadAllText(sSource, Encoding.UTF8));
-                if (objJSON is JObject)
-                {
-                    objJSON = new JArray(objJSON);
-                }
+                JArray objJSON = JArray.Parse(File.ReadAllText(sSource, Encoding.UTF8));
                 StringBuilder sb = new StringBuilder();
                 foreach (JObject objJRecord in objJSON)
                 {
@@ -1045,7 +1041,7 @@ namespace mengine60
                     sb.Append(BuildMarc(objRecord));
                 }
                 WriteFile(sDest, sb.ToString());
-                return ((JArray)objJSON).Count;
+                return objJSON.Count;
             }
             catch (Exception e)
             {
