@@ -418,7 +418,7 @@ namespace cmarcedit.Tests
         public void BuildLinksAddsTheUrisThatTheServiceFinds()
         {
             File.WriteAllText(F("links.tsv"), "/authorities/names/label/Twain, Mark, 1835-1910\thttp://id.loc.gov/authorities/names/n1\n" +
-                "/authorities/subjects/label/Cats--Behavior\thttp://id.loc.gov/authorities/subjects/sh1\n/mesh/label/Cats\thttp://id.nlm.nih.gov/mesh/D1\n" +
+                "/authorities/subjects/label/Cats--Behavior\thttp://id.loc.gov/authorities/subjects/sh1\n/authorities/subjects/label/Dogs\thttp://id.loc.gov/authorities/subjects/sh3\n/mesh/label/Cats\thttp://id.nlm.nih.gov/mesh/D1\n" +
                 "/viaf/label/lc/Twain, Mark, 1835-1910\thttp://viaf.org/viaf/1\n/worldcat/work/lookup/123\thttps://id.oclc.org/worldcat/entity/W1\n" +
                 "/vocabulary/contentTypes/label/text\thttp://id.loc.gov/vocabulary/contentTypes/txt\n");
             Thread objService = new Thread(delegate() { Assembly.Load("LinkedDataService").EntryPoint.Invoke(null, new object[] { new string[] { "8089", F("links.tsv") } }); });
@@ -436,7 +436,7 @@ namespace cmarcedit.Tests
             Assert.Contains("Processing Record #: 3...", strOut);
             Run("-s", F("out.mrc"), "-d", F("out.mrk"), "-break");
             Assert.Contains("=100  1\\$aTwain, Mark,$d1835-1910.$0http://id.loc.gov/authorities/names/n1\n", Text("out.mrk"));
-            Assert.Contains("=650  \\0$aCats$xBehavior.$0http://id.loc.gov/authorities/subjects/sh1\n=650  \\0$aDogs.\n", Text("out.mrk"));
+            Assert.Contains("=650  \\0$aCats$xBehavior.$0http://id.loc.gov/authorities/subjects/sh1\n=650  \\0$aDogs.$0http://id.loc.gov/authorities/subjects/sh3\n", Text("out.mrk"));
             Assert.Contains("=650  \\2$aCats.$0http://id.nlm.nih.gov/mesh/D1\n", Text("out.mrk"));
             Assert.Contains("=650  \\0$aDogs.$0http://id.loc.gov/authorities/subjects/sh2\n", Text("out.mrk"));
 
