@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -147,6 +148,26 @@ namespace cmarcedit.Tests
             Assert.EndsWith("\n2\n", Run("-s", Mrc(), "-marccount"));
             Assert.EndsWith("\n2\n", Run("-s", F("in.mrk"), "-marccount"));
             Assert.Contains("does not exist", Run("-s", F("none.mrc"), "-marccount"));
+            //a source that may only be read (chattr +i, as root passes the file mode)
+            File.SetUnixFileMode(F("in.mrc"), UnixFileMode.UserRead);
+            Chattr("+i");
+            try
+            {
+                Assert.EndsWith("\n2\n", Run("-s", F("in.mrc"), "-marccount"));
+            }
+            finally
+            {
+                Chattr("-i");
+            }
+        }
+
+        private void Chattr(string sFlag)
+        {
+            try
+            {
+                Process.Start("chattr", sFlag + " " + F("in.mrc")).WaitForExit();
+            }
+            catch { }
         }
 
         [Fact]
@@ -391,6 +412,9 @@ namespace cmarcedit.Tests
             Assert.Equal("a\tocm00000001\tCaf\u00e9 society /\tCats;Dogs.\na\tocm00000002\tS\u00e3o Paulo \u0141\u00f3d\u017a.\tCats.\n", Text("out.txt"));
             Run("-s", F("in.mrk"), "-d", F("out2.txt"), "-rules", F("export.txt"), "-export_delimited", "-D", "|,;", "-normalize");
             Assert.StartsWith("a|ocm00000001|Caf\u00e9 society|Cats;Dogs\n", Text("out2.txt"));
+            File.WriteAllText(F("normal.txt"), "#NORMAL:#true\n245$a\n");
+            Run("-s", F("in.mrc"), "-d", F("out4.txt"), "-rules", F("normal.txt"), "-export_delimited");
+            Assert.Equal("Caf\u00e9 society\nS\u00e3o Paulo \u0141\u00f3d\u017a\n", Text("out4.txt"));
             Assert.Contains("must be defined", Run("-s", F("in.mrc"), "-d", F("out3.txt"), "-export_delimited"));
         }
 

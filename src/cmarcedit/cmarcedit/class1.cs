@@ -13,7 +13,7 @@ namespace cmarcedit
         {
             char[] buffer = new char[1024];
 
-            FileStream stream = new FileStream(sSource, FileMode.Open);
+            FileStream stream = new FileStream(sSource, FileMode.Open, FileAccess.Read);
             StreamReader reader = new StreamReader(stream, System.Text.Encoding.GetEncoding(1252));
             reader.Read(buffer,0,1024);
             reader.Close();
@@ -1536,7 +1536,6 @@ namespace cmarcedit
                     
                     string strTempSchema = "";
                     string strT = "";
-                    strMSchema[1] = boolNormalize.ToString();
 
                     StreamReader sr = new StreamReader(strRules, System.Text.Encoding.UTF8);
                     string strLine = "";
@@ -1566,6 +1565,7 @@ namespace cmarcedit
                         }
                     }
                     sr.Close();
+                    strMSchema[1] = boolNormalize.ToString();
 
                     if (strTempSchema.Length > 0)
                     {
