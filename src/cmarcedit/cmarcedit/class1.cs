@@ -47,7 +47,7 @@ namespace cmarcedit
 
             bool boolPretty = false, boolSilent = false, boolNormalize = false;
             bool boolHelp = false, boolRecursive = false, boolClean = false;
-            string strArg4 = "tab", strOptions = "";
+            string strReportType = "tab", strOptions = "";
             bool boolBatch = false;
             string strBanner = ("***************************************************************\n* MarcEdit 7.0                        \n* By Sample Author                                              \n* email: author@mail.example\t\t\t\t\t\t\n* Modified: " + strBuild + "                                \n***************************************************************\n");
             Int32 intEncoding = 0;
@@ -80,15 +80,15 @@ namespace cmarcedit
                                 switch (args[i + 1])
                                 {
                                     case "tab":
-                                        strArg4 = "tab";
+                                        strReportType = "tab";
                                         i++;
                                         break;
                                     case "xml":
-                                        strArg4 = "xml";
+                                        strReportType = "xml";
                                         i++;
                                         break;
                                     case "html":
-                                        strArg4 = "html";
+                                        strReportType = "html";
                                         i++;
                                         break;
                                 }
@@ -1128,9 +1128,9 @@ namespace cmarcedit
                         return;
                     }
                     
-                    bool test = IsMARC(strSource);
+                    bool bmarc = IsMARC(strSource);
                     marcvalidator.Validator objValidator = new marcvalidator.Validator();
-                    if (objValidator.Quick_Dup_Test(strSource, test) == true)
+                    if (objValidator.Quick_Dup_Test(strSource, bmarc) == true)
                     {
                         Console.WriteLine("This file likely has duplicate records. Duplicates determined by using the following criteria: " + objValidator.CONTROL_FIELDS + " as match points.");
                         return;
@@ -1212,11 +1212,11 @@ namespace cmarcedit
 
                     meedit60.meedit60.ReportType xType = meedit60.meedit60.ReportType.TAB;
 
-                    if (strArg4 == "xml")
+                    if (strReportType == "xml")
                     {
                         xType = meedit60.meedit60.ReportType.XML;
                     }
-                    else if (strArg4 == "html") 
+                    else if (strReportType == "html") 
                     {
                         xType = meedit60.meedit60.ReportType.HTML;
 
@@ -1590,9 +1590,9 @@ namespace cmarcedit
                         //open the file so you can output it in mnemonic format
                         string strT = Path.GetTempFileName();
                         mengine60.mengine60 objE = new mengine60.mengine60();
-                        int intReturned = 0;
-                        int intRe = objE.ReadMarc(ref strSource, ref strT, out intReturned);
-                        if (intRe != 0)
+                        int intError = 0;
+                        int intReturned = objE.ReadMarc(ref strSource, ref strT, out intError);
+                        if (intReturned != 0)
                         {
                             strSource = strT;
                             boolOpened = true;
@@ -2057,7 +2057,7 @@ namespace cmarcedit
             }
         }
 
-        static private void ReadMnemonicFile(string sSource, bool bprint = false)
+        static private void ReadMnemonicFile(string sSource, bool bClean = false)
         {
             if (!System.IO.File.Exists(sSource))
             {
@@ -2065,18 +2065,18 @@ namespace cmarcedit
                 return;
             }
 
-            string strType = "";
+            string strLogFile = "";
 
-            strType = new marcvalidator.Validator().ValidateMnemonic(sSource, bprint);
+            strLogFile = new marcvalidator.Validator().ValidateMnemonic(sSource, bClean);
             
             string strCleaned = "";
             
-            if (bprint)
+            if (bClean)
             {
                 strCleaned = "File has been cleaned." + System.Environment.NewLine + "Cleaned File: " + sSource + "_clean_rev.mrk" + System.Environment.NewLine + "Error File: " + sSource + "_errors_rev.mrk" + System.Environment.NewLine + System.Environment.NewLine;
             }
             
-            FileInfo fi = new FileInfo(strType);
+            FileInfo fi = new FileInfo(strLogFile);
 
             if (fi.Length > 10260)
             {
@@ -2086,31 +2086,31 @@ namespace cmarcedit
                     try
                     {
                         System.IO.File.Delete(strError);
-                        System.IO.File.Move(strType, strError);
+                        System.IO.File.Move(strLogFile, strError);
                         System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strError);
                     }
                     catch
                     {
-                        System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strType);
+                        System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strLogFile);
                     }
                 }
                 else
                 {
                     try
                     {
-                        System.IO.File.Move(strType, strError);
+                        System.IO.File.Move(strLogFile, strError);
                         System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strError);
                     }
                     catch
                     {
-                        System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strType);
+                        System.Console.WriteLine(strCleaned + "Log file generated is " + fi.Length.ToString() + "\nLog file can be found at: " + strLogFile);
                     }
                 }
             }
             else
             {
                 string strLine = "";
-                StreamReader sr = new StreamReader(strType, System.Text.Encoding.GetEncoding(1252), false);
+                StreamReader sr = new StreamReader(strLogFile, System.Text.Encoding.GetEncoding(1252), false);
                 strLine = sr.ReadToEnd();
                 sr.Close();
                 System.Console.WriteLine(strCleaned + strLine);
