@@ -542,8 +542,7 @@ namespace cmarcedit
                             {
                                 try
                                 {
-                                    System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
-                                    objEngine.UserDefined_Encoding = e;
+                                    objEngine.UserDefined_Encoding = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                                 }
                                 catch
                                 {
@@ -592,8 +591,7 @@ namespace cmarcedit
                         {
                             try
                             {
-                                System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
-                                objEngine.UserDefined_Encoding = e;
+                                objEngine.UserDefined_Encoding = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                                 
                             }
                             catch
@@ -621,8 +619,7 @@ namespace cmarcedit
                         {
                             try
                             {
-                                System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
-                                objEngine.UserDefined_Encoding = e;
+                                objEngine.UserDefined_Encoding = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                                 
                             }
                             catch
@@ -785,8 +782,7 @@ namespace cmarcedit
                         try
                         {
                             
-                            System.Text.Encoding e = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
-                            objEngine.UserDefined_Encoding = e;
+                            objEngine.UserDefined_Encoding = helpers.IsNumeric(strEncoding) ? System.Text.Encoding.GetEncoding(Convert.ToInt32(strEncoding)) : System.Text.Encoding.GetEncoding(strEncoding);
                         }
                         catch
                         {
@@ -1936,7 +1932,6 @@ namespace cmarcedit
             string strJ = Path.GetTempFileName();
             bool isMnemonic = false;
             int errorcode = 0;
-            string CopyOfOriginal = s;
             mengine60.mengine60 objE = new mengine60.mengine60();
 
             if (IsMARC(strSource) == false)
@@ -1952,7 +1947,7 @@ namespace cmarcedit
             }
             else
             {
-                strSource = CopyOfOriginal;
+                strSource = s;
             }
 
             if (IsMARC(strSource) == true)
@@ -2065,9 +2060,7 @@ namespace cmarcedit
                 return;
             }
 
-            string strLogFile = "";
-
-            strLogFile = new marcvalidator.Validator().ValidateMnemonic(sSource, bClean);
+            string strLogFile = new marcvalidator.Validator().ValidateMnemonic(sSource, bClean);
             
             string strCleaned = "";
             
