@@ -1861,7 +1861,7 @@ namespace cmarcedit
 
                             icount = 0;
                             objEdit = new meedit60.meedit60("");
-                            objEdit.UpdateStatus += new meedit60.ProcessedRecord(objE_UpdateStatus);
+                            objEdit.UpdateStatus += new meedit60.ProcessedRecord(objEdit_UpdateStatus);
                             strTarget = objEdit.BuildLinks(strSource,strTarget,ht, true);
                             if (strTarget == "")
                             {
@@ -2121,7 +2121,7 @@ namespace cmarcedit
                 return true;
             }
         }
-        static private void objE_UpdateStatus(object sender, EventArgs e)
+        static private void objEdit_UpdateStatus(object sender, EventArgs e)
         {
             icount++;
             System.Console.WriteLine("Processing Record #: " + icount.ToString() + "...Please Wait.");
